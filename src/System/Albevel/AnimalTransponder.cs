@@ -137,7 +137,7 @@ namespace System.Albevel
                 }
             }
             i = 81; MyConverter.SetBitStatus(ref buf16[i / 8], 7 - (i % 8), AnimalFlag);
-            MyConverter.SetBitStatus(ref buf16[10], 7 - (i % 8), true);
+            i = 82; MyConverter.SetBitStatus(ref buf16[i / 8], 7 - (i % 8), true);
             //Check: crc16 over the 64 data bits
             j = 0;
             // Collects the 64 non-separator bits of positions 11 to 82 into buf8, in order, with
