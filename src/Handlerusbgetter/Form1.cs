@@ -158,7 +158,9 @@ namespace Handlerusbgetter
                 mport.Close();
             }
 
-            Application.Exit();
+            // Application.Exit raises this event again; Mono does not stop that recursion itself.
+            if (e.CloseReason != CloseReason.ApplicationExitCall)
+                Application.Exit();
 
         }
 
