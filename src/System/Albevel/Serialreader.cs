@@ -352,7 +352,6 @@ namespace System.Albevel
             // Each reply byte may take up to 35 seconds. This value stays on the port until
             // another command sets its own timeout.
             com.ReadTimeout = 35000;
-            com.ReceivedBytesThreshold = 4;
             try
             {
                 while (com.BytesToWrite > 0)
