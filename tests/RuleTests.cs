@@ -1,5 +1,6 @@
 /*
- * The rules the reader's jobs rest on: the FDX-B frame encoder with its CRC, and the packet check.
+ * The rules the reader's jobs rest on: the FDX-B frame encoder with its CRC, the record decoder,
+ * and the packet check.
  */
 using System.Albevel;
 using System.Linq;
@@ -57,6 +58,19 @@ namespace FDXABRecordImporter.Tests
             // CRC-16/KERMIT of "123456789" is 0x2189; reversing its 16 bits gives 0x9184.
             Assert.AreEqual(0x9184, new AnimalTransponder().FDXB_CRC16(Encoding.ASCII.GetBytes("123456789")));
             Assert.AreEqual(0, new AnimalTransponder().FDXB_CRC16(new byte[0]));
+        }
+
+        [Test]
+        public void DecoderReadsTheFiveFieldsOfABlock()
+        {
+            // Record AAAAFFEAAAAAAAAA as the reader stores it, reversed as Form1.read hands it on.
+            AnimalTransponder tag = new AnimalTransponder();
+            tag.Data64bit_Decoder(new byte[] { 0xAA, 0xAA, 0xAA, 0xAA, 0xEA, 0xFF, 0xAA, 0xAA });
+            Assert.IsTrue(tag.AnimalFlag);
+            Assert.AreEqual(0x1555, tag.ReservedData);
+            Assert.IsFalse(tag.DataBlock);
+            Assert.AreEqual(1023, tag.CountryCode);
+            Assert.AreEqual(0x2AAAAAAAAA, tag.NationalCode);
         }
 
         [Test]
