@@ -7,7 +7,9 @@
 using System;
 using System.Albevel;
 using System.IO;
+using System.IO.Ports;
 using System.Linq;
+using System.Reflection;
 using System.Runtime.InteropServices;
 using System.Threading;
 using System.Windows.Forms;
@@ -99,6 +101,35 @@ namespace FDXABRecordImporter.Tests
             // The stand-in answers the closing AT after 100 ms of quiet, and drops the answer when
             // it finds the port closed; wait for that, so that the next test's port does not get it.
             Thread.Sleep(500);
+        }
+
+        private static T Field<T>(Serialreader reader, string name)
+        {
+            return (T)typeof(Serialreader).GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(reader);
+        }
+
+        [Test]
+        public void ClosingAPortThatClosedItselfStopsItsReceiveThread()
+        {
+            foreach (bool byWindow in new[] { false, true })
+            {
+                OpenPort();
+                Thread receive = Field<Thread>(form.mport, "receiveThread");
+                // As when the reader is pulled out: the port closes under the Serialreader.
+                Field<SerialPort>(form.mport, "com").Close();
+                if (byWindow)
+                {
+                    form.Close();
+                    form = null;
+                }
+                else
+                    Window.Click(form, "buttonlink");
+                bool stopped = receive.Join(2000);
+                if (!stopped)
+                    receive.Abort();
+                Assert.IsTrue(stopped, byWindow ? "window closed" : "Close pressed");
+                CloseWindow();
+            }
         }
 
         [Test]

@@ -1,6 +1,6 @@
 /*
  * The rules the reader's jobs rest on: the FDX-B frame encoder with its CRC, the record decoder,
- * and the packet check.
+ * the packet check, and the hex text conversion.
  */
 using System.Albevel;
 using System.Linq;
@@ -82,6 +82,21 @@ namespace FDXABRecordImporter.Tests
             packet.Data[0] = 0x11;
             Assert.IsFalse(packet.CheckPacket());
             Assert.IsTrue(new ReaderPacket(0x05, null).CheckPacket());
+        }
+
+        private static string CallConverter(string method, string text)
+        {
+            // MyConverter is internal to the program.
+            return (string)typeof(AnimalTransponder).Assembly.GetType("System.Albevel.MyConverter").GetMethods()
+                .First(m => m.Name == method).Invoke(null, method == "ToHex" ? new object[] { text, "ASCII", true } : new object[] { text, "ASCII" });
+        }
+
+        [Test]
+        public void HexTextWritesTwoDigitsAByteSoItParsesBack()
+        {
+            string hex = CallConverter("ToHex", "\tA");
+            Assert.AreEqual("09,41", hex);
+            Assert.AreEqual("\tA", CallConverter("UnHex", hex));
         }
     }
 }

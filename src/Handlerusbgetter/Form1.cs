@@ -130,10 +130,7 @@ namespace Handlerusbgetter
                 // If closing throws, the caption stays at Close and no closed message is logged.
                 try
                 {
-                    if (mport.IsOpen == true)
-                    {
-                        mport.Close();
-                    }
+                    mport.Close();
                 }
                 catch (Exception ee)
                 {
@@ -157,6 +154,8 @@ namespace Handlerusbgetter
                 mport.SendATDisconnect();
                 mport.Close();
             }
+            else if (mport != null)
+                mport.Close();
 
             // Application.Exit raises this event again; Mono does not stop that recursion itself.
             if (e.CloseReason != CloseReason.ApplicationExitCall)

@@ -70,7 +70,7 @@ namespace System.Albevel
             // "0A 1B" gives {0x0A, 0x1B}.
             hexString = hexString.Replace(" ", "");
             if ((hexString.Length % 2) != 0)
-                hexString += " ";
+                hexString += "0";
             byte[] returnBytes = new byte[hexString.Length / 2];
             for (int i = 0; i < returnBytes.Length; i++)
                 returnBytes[i] = Convert.ToByte(hexString.Substring(i * 2, 2), 16);
@@ -92,7 +92,7 @@ namespace System.Albevel
         public static string ToHex(string s, string charset, bool fenge)
         {
             // An odd character count gets a space appended before encoding. Each byte of the named
-            // charset's encoding is then written in hex and lowercased, with commas between bytes
+            // charset's encoding is then written as two hex digits and lowercased, with commas between bytes
             // when fenge is true: "AB" in ASCII gives "4142", or "41,42".
             if ((s.Length % 2) != 0)
             { s += " "; }
@@ -101,7 +101,7 @@ namespace System.Albevel
             string str = "";
             for (int i = 0; i < bytes.Length; i++)
             {
-                str += string.Format("{0:X}", bytes[i]);
+                str += string.Format("{0:X2}", bytes[i]);
                 if (fenge && (i != bytes.Length - 1))
                 { str += string.Format("{0}", ","); }
             }
@@ -120,7 +120,7 @@ namespace System.Albevel
             hex = hex.Replace("\\", "");
             hex = hex.Replace(" ", "");
             if (hex.Length % 2 != 0)
-            { hex += "20"; }
+            { hex += "0"; }
             byte[] bytes = new byte[hex.Length / 2];
             for (int i = 0; i < bytes.Length; i++)
             {

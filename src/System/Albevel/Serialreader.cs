@@ -220,7 +220,7 @@ namespace System.Albevel
             // Ensures the response is of the correct length
             if (length < s.Length)
             {
-                s = s.Substring(length);
+                s = s.Substring(0, length);
             }
             else if (length > s.Length)
             {
@@ -447,7 +447,7 @@ namespace System.Albevel
                                     head+=datalen;//数据包头指针后移
                                     head %= buf.Length;//循环缓冲区域指针取余
                                     len-=datalen;//单次数据包计数
-                                    start=head+len-1;//接收指针后移
+                                    start=head+len;//接收指针后移
                                 }
                             }
                         }
@@ -661,15 +661,15 @@ namespace System.Albevel
         /// <param name="disposing">Dispose or not</param>
         private void Dispose(bool disposing)
         {
-            // Acts only when the object is not yet disposed and the port is still open; otherwise
-            // the call does nothing. The port is closed before the thread is aborted, so a Read in
-            // progress in Receive may end through its ObjectDisposedException or IOException
-            // handler.
-            if (!this.disposed & disposing && com != null && com.IsOpen)
+            // Acts only when the object is not yet disposed; otherwise the call does nothing. A port
+            // that is still open is closed before the thread is aborted, so a Read in progress in
+            // Receive may end through its ObjectDisposedException or IOException handler.
+            if (!this.disposed & disposing && com != null)
             {
-                com.Close();
+                if (com.IsOpen)
+                    com.Close();
                 CloseThreads();
-                // Set only after a successful close, so a later Dispose or Close does nothing.
+                // Set only after the close, so a later Dispose or Close does nothing.
                 disposed = true;
             }
         }
