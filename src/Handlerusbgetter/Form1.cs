@@ -451,6 +451,7 @@ namespace Handlerusbgetter
             Excel.Range range3 = (Excel.Range)range2.get_Resize(myTable_FDXB_ROW + 1, myTable_FDXB_COL);
             range3.Value2 = myObject_FDXB;
             range3.EntireColumn.AutoFit();
+            System.Threading.Thread.CurrentThread.CurrentCulture = oldCI;
             
             
           
@@ -482,14 +483,15 @@ namespace Handlerusbgetter
         /// <summary>
         /// Writes the FDX-A grid and then the FDX-B grid, skipping column 0 with the row numbers,
         /// and right-aligns each value in 20 characters. Any exception, such as a cell with a null
-        /// value, is shown in a message box and no Saved line is logged.
+        /// value, closes the file, is shown in a message box and no Saved line is logged.
         /// </summary>
         public void fileokclick(object sender, CancelEventArgs e)
         {
 
+            System.IO.StreamWriter t = null;
             try
             {
-                System.IO.StreamWriter t = new System.IO.StreamWriter(((SaveFileDialog)sender).OpenFile());
+                t = new System.IO.StreamWriter(((SaveFileDialog)sender).OpenFile());
                 dataGridView1.SelectAll();
                 dataGridView2.SelectAll();
                 int rowCount = dataGridView2.RowCount;
@@ -528,6 +530,8 @@ namespace Handlerusbgetter
             }
             catch (Exception s)
             {
+                if (t != null)
+                    t.Close();
                 MessageBox.Show(s.ToString());
 
             }
