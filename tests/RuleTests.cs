@@ -84,19 +84,18 @@ namespace FDXABRecordImporter.Tests
             Assert.IsTrue(new ReaderPacket(0x05, null).CheckPacket());
         }
 
-        private static string CallConverter(string method, string text)
+        private static string CallConverter(string method, params object[] args)
         {
             // MyConverter is internal to the program.
-            return (string)typeof(AnimalTransponder).Assembly.GetType("System.Albevel.MyConverter").GetMethods()
-                .First(m => m.Name == method).Invoke(null, method == "ToHex" ? new object[] { text, "ASCII", true } : new object[] { text, "ASCII" });
+            return (string)typeof(AnimalTransponder).Assembly.GetType("System.Albevel.MyConverter").GetMethod(method).Invoke(null, args);
         }
 
         [Test]
         public void HexTextWritesTwoDigitsAByteSoItParsesBack()
         {
-            string hex = CallConverter("ToHex", "\tA");
+            string hex = CallConverter("ToHex", "\tA", "ASCII", true);
             Assert.AreEqual("09,41", hex);
-            Assert.AreEqual("\tA", CallConverter("UnHex", hex));
+            Assert.AreEqual("\tA", CallConverter("UnHex", hex, "ASCII"));
         }
     }
 }

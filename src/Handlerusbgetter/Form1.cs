@@ -152,9 +152,8 @@ namespace Handlerusbgetter
             if (mport != null && mport.IsOpen == true)
             {
                 mport.SendATDisconnect();
-                mport.Close();
             }
-            else if (mport != null)
+            if (mport != null)
                 mport.Close();
 
             // Application.Exit raises this event again; Mono does not stop that recursion itself.

@@ -92,8 +92,8 @@ namespace System.Albevel
         public static string ToHex(string s, string charset, bool fenge)
         {
             // An odd character count gets a space appended before encoding. Each byte of the named
-            // charset's encoding is then written as two hex digits and lowercased, with commas between bytes
-            // when fenge is true: "AB" in ASCII gives "4142", or "41,42".
+            // charset's encoding is then written as two hex digits and lowercased, with commas
+            // between bytes when fenge is true: "AB" in ASCII gives "4142", or "41,42".
             if ((s.Length % 2) != 0)
             { s += " "; }
             System.Text.Encoding chs = System.Text.Encoding.GetEncoding(charset);
