@@ -162,7 +162,7 @@ namespace Handlerusbgetter
             resources.ApplyResources(this.buttontotxt, "buttontotxt");
             this.buttontotxt.Name = "buttontotxt";
             this.buttontotxt.UseVisualStyleBackColor = true;
-            this.buttontotxt.Click += new System.EventHandler(this.Buttomtotxt_click);
+            this.buttontotxt.Click += new System.EventHandler(this.buttontotxt_Click);
             // 
             // button3
             // 

@@ -102,10 +102,8 @@ namespace Handlerusbgetter
         /// </summary>
         private void buttonlink_Click(object sender, EventArgs e)
         {
-            string connectstring = buttonlink.Text;
             string openstr = Messages.GetString("Open");
             string closestr = Messages.GetString("Close");
-            string NOWculture = System.Threading.Thread.CurrentThread.CurrentCulture.Name;
             if (buttonlink.Text.Equals(openstr) == true)
             {
                 try
@@ -212,12 +210,12 @@ namespace Handlerusbgetter
                 // Builds a three-byte big-endian address: for 0x10 the little-endian bytes 10 00
                 // 00 00 are reversed to 00 00 00 10, and bytes 1 to 3 give 00 00 10. Only the low
                 // 24 bits of addrs are sent.
-                byte[] temp = BitConverter.GetBytes(addrs);
-                byte[] temp1 = new byte[3];
+                byte[] addrsBytes = BitConverter.GetBytes(addrs);
+                byte[] address = new byte[3];
                 if (BitConverter.IsLittleEndian)
-                    Array.Reverse(temp);
-                Array.Copy(temp, 1, temp1, 0, 3);
-                byte[] buffer = mport.ReadRecord(temp1);
+                    Array.Reverse(addrsBytes);
+                Array.Copy(addrsBytes, 1, address, 0, 3);
+                byte[] buffer = mport.ReadRecord(address);
                 if (buffer == null ||buffer.Length != 8)//没有读到或读取错误
                 {
                     Display_out(Messages.GetString("notreadrecord"));
@@ -305,7 +303,7 @@ namespace Handlerusbgetter
             mbutton.Enabled = true;
         }
 
-        private void rowpostpaintenvet(object sender, DataGridViewRowPostPaintEventArgs e)
+        private void rowpostpaintevent(object sender, DataGridViewRowPostPaintEventArgs e)
         {
         }
         /// <summary>
@@ -313,7 +311,7 @@ namespace Handlerusbgetter
         /// header texts. ModelTable holds the grid column Names in the same order, since cells are
         /// looked up by Name while the result is labeled by HeaderText.
         /// </summary>
-        private System.Data.DataTable exporeDataToTable(DataGridView dataGridView)
+        private System.Data.DataTable exportDataToTable(DataGridView dataGridView)
         {
             System.Data.DataTable tempTable = new System.Data.DataTable("tempTable");
             System.Data.DataTable ModelTable = new System.Data.DataTable("ModelTable");
@@ -353,8 +351,8 @@ namespace Handlerusbgetter
         private void OutputAsExcelFile(DataGridView dataGridViewA,DataGridView dataGridViewB)
         {
 
-            System.Data.DataTable myTable_FDXA = exporeDataToTable(dataGridViewA);
-            System.Data.DataTable myTable_FDXB = exporeDataToTable(dataGridViewB);
+            System.Data.DataTable myTable_FDXA = exportDataToTable(dataGridViewA);
+            System.Data.DataTable myTable_FDXB = exportDataToTable(dataGridViewB);
             int myTable_FDXA_ROW = myTable_FDXA.Rows.Count;
             int myTable_FDXA_COL = myTable_FDXA.Columns.Count;
             int myTable_FDXB_ROW = myTable_FDXB.Rows.Count;
@@ -439,7 +437,7 @@ namespace Handlerusbgetter
             // to rows plus one by columns, A1:B4 here, and filled from the array.
             Excel.Range range = mySheet.get_Range("A1", e.ToString() + (myTable_FDXA_ROW + 5).ToString());
             range.NumberFormatLocal = "@";
-            Excel.Range range1 = (Excel.Range)range.get_Resize(myTable_FDXA_ROW + 1, myTable_FDXA_COL);
+            Excel.Range range1 = range.get_Resize(myTable_FDXA_ROW + 1, myTable_FDXA_COL);
             range1.Value2 = myObject_FDXA;
             range1.EntireColumn.AutoFit();
 
@@ -447,7 +445,7 @@ namespace Handlerusbgetter
 
             Excel.Range range2 = mySheet1.get_Range("A1", e.ToString() + (myTable_FDXB_ROW + 5).ToString());
             range2.NumberFormatLocal = "@";
-            Excel.Range range3 = (Excel.Range)range2.get_Resize(myTable_FDXB_ROW + 1, myTable_FDXB_COL);
+            Excel.Range range3 = range2.get_Resize(myTable_FDXB_ROW + 1, myTable_FDXB_COL);
             range3.Value2 = myObject_FDXB;
             range3.EntireColumn.AutoFit();
             System.Threading.Thread.CurrentThread.CurrentCulture = oldCI;
@@ -468,7 +466,7 @@ namespace Handlerusbgetter
         /// The file is written in the FileOk handler, which runs only after the user confirms a
         /// file name.
         /// </summary>
-        private void Buttomtotxt_click(object sender, EventArgs e)
+        private void buttontotxt_Click(object sender, EventArgs e)
         {
 
             SaveFileDialog sfd = new SaveFileDialog();
