@@ -46,7 +46,6 @@ namespace System.Albevel
         public void Data64bit_Decoder(byte[] data64bit)
         {//8bytes
             int i=0;
-            bool result = false;
             AnimalFlag = MyConverter.GetBitStatus(data64bit[7], 7);
             ReservedData = 0;
             for (i = 1; i < 15; i++)//14bit
@@ -57,8 +56,7 @@ namespace System.Albevel
             CountryCode = 0;
             for (i = 16; i < 26; i++)//10bit
             {
-                result = MyConverter.GetBitStatus(data64bit[7 - (i / 8)], 7 - (i % 8));
-                MyConverter.SetBitStatus(ref CountryCode, 9 - (i - 16), result);
+                MyConverter.SetBitStatus(ref CountryCode, 9 - (i - 16), MyConverter.GetBitStatus(data64bit[7 - (i / 8)], 7 - (i % 8)));
             }
             NationalCode = 0;
             for (i = 26; i < 64; i++)
@@ -88,10 +86,10 @@ namespace System.Albevel
             }
             for (int i = 0; i < 8; i++)
             {
-                bool test = MyConverter.GetBitStatus(buf_c, 15 - i);
-                bool test2 = MyConverter.GetBitStatus(buf_c, i);
-                MyConverter.SetBitStatus(ref buf_c, 15 - i, test2);
-                MyConverter.SetBitStatus(ref buf_c, i, test);
+                bool highBit = MyConverter.GetBitStatus(buf_c, 15 - i);
+                bool lowBit = MyConverter.GetBitStatus(buf_c, i);
+                MyConverter.SetBitStatus(ref buf_c, 15 - i, lowBit);
+                MyConverter.SetBitStatus(ref buf_c, i, highBit);
             }
             return buf_c;
         }

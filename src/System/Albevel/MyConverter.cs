@@ -59,8 +59,8 @@ namespace System.Albevel
 
         public static void SetBitStatus(ref UInt64 data, int bitno, bool toset)
         {
-            if (toset) data = (UInt64)(data | (1UL << (bitno)));//set bit status
-            else data = (UInt64)(data & ~(1UL << (bitno))); //clear bit
+            if (toset) data = data | (1UL << (bitno));//set bit status
+            else data = data & ~(1UL << (bitno)); //clear bit
         }
 
         //16进制字符串转16进制字节数组

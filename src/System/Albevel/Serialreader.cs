@@ -70,7 +70,7 @@ namespace System.Albevel
         /// <summary>
         /// Temperature sensor report packet status
         /// </summary>
-        private const byte TEMPATURE_SENSOR_REPORT = 0x82;
+        private const byte TEMPERATURE_SENSOR_REPORT = 0x82;
 
         #endregion Constants
 
@@ -153,10 +153,10 @@ namespace System.Albevel
         /// 构造函数初始化基本参数
         /// </summary>
         /// <param name="portstr">串口：名称</param>
-        /// <param name="bautrate">串口波特率</param>
-        public Serialreader(string portstr, int bautrate)
+        /// <param name="baudrate">串口波特率</param>
+        public Serialreader(string portstr, int baudrate)
         {
-            com = new SerialPort(portstr, bautrate);
+            com = new SerialPort(portstr, baudrate);
             com.ReadTimeout = 1000;
             com.WriteTimeout = 1000;
             com.Open();
@@ -179,8 +179,7 @@ namespace System.Albevel
         /// </summary>
         public static void ComScan(ComboBox comboBox_port)
         {
-            string[] portName = new string[] { "" };
-            portName = SerialPort.GetPortNames();//搜索串口  ，这一句是重点
+            string[] portName = SerialPort.GetPortNames();//搜索串口  ，这一句是重点
 
             comboBox_port.Items.Clear();//清除comboBox原本的条目
 
@@ -346,7 +345,7 @@ namespace System.Albevel
         {
             // Erase request: STX, command byte 16, three zero bytes, XOR byte 16 (16 ^ 0 ^ 0 ^ 0),
             // and ETX.
-            byte[] result = new byte[] { 0X02, (byte)LINE_LENGTH,0x00,(byte)0x00,0X00,(byte)LINE_LENGTH,0x03 };
+            byte[] result = new byte[] { 0X02, LINE_LENGTH,0x00,0x00,0X00,LINE_LENGTH,0x03 };
             byte[] buf = new byte[10];
             recflag=false;//异步通讯结束
             // Each reply byte may take up to 35 seconds. This value stays on the port until
